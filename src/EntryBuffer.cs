@@ -4,10 +4,10 @@ using System.Drawing.Imaging;
 [StructLayout(LayoutKind.Sequential, Pack = 2)]
 internal struct EntryBuffer
 {
-    public y Header;
+    public ExtendedHeader Header;
     /// <summary>
     /// The marshaller copies exactly 256 items inline; an array of another length fails to marshal.
     /// </summary>
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
-    public bx[] Items;
+    public ChunkInfo[] Items;
 }
