@@ -9,8 +9,8 @@ using System.Drawing.Imaging;
 /// </summary>
 public sealed class IndexedBitmapConverter : IBitmapConverter
 {
-    private IPixelWriter methods;
-    private IPaletteBuilder palette;
+    private IPixelWriter pixelWriter;
+    private IPaletteBuilder paletteBuilder;
     private Dictionary<uint, byte> cache;
 
     /// <summary>
@@ -24,13 +24,13 @@ public sealed class IndexedBitmapConverter : IBitmapConverter
     /// <summary>
     /// Instantiates an instance of this class with the specified parameters.
     /// </summary>
-    /// <param name="paletteGenerationMethods">An <see cref="IPaletteBuilder"/> implementation to generate a new <see cref="ColorPalette"/>.</param>
-    /// <param name="quantizerMethods">An <see cref="IPixelWriter"/> implementation that receives each processed pixel, or null.</param>
-    public IndexedBitmapConverter(IPaletteBuilder paletteGenerationMethods,  IPixelWriter quantizerMethods)
+    /// <param name="paletteBuilder">An <see cref="IPaletteBuilder"/> implementation to generate a new <see cref="ColorPalette"/>.</param>
+    /// <param name="pixelWriter">An <see cref="IPixelWriter"/> implementation that receives each processed pixel, or null.</param>
+    public IndexedBitmapConverter(IPaletteBuilder paletteBuilder,  IPixelWriter pixelWriter)
     {
-		if (paletteGenerationMethods == null) throw new Exception("FastColorQuantizer requires an IQuantizerMethods");
-        palette = paletteGenerationMethods;
-		methods = quantizerMethods;
+		if (paletteBuilder == null) throw new Exception("FastColorQuantizer requires an IQuantizerMethods");
+        this.paletteBuilder = paletteBuilder;
+		this.pixelWriter = pixelWriter;
     }
 	
 	/// <inheritdoc/>
@@ -59,10 +59,10 @@ public sealed class IndexedBitmapConverter : IBitmapConverter
 				palette.Entries[1] = Color.FromArgb(255, 255, 255, 255);
 				break;
 			case PixelFormat.Format4bppIndexed:
-				palette = this.palette.BuildPalette(source, 16, 4);
+				palette = paletteBuilder.BuildPalette(source, 16, 4);
 				break;
 			case PixelFormat.Format8bppIndexed:
-				palette = this.palette.BuildPalette(source, 256, 8);
+				palette = paletteBuilder.BuildPalette(source, 256, 8);
 				break;
 			default:
 				throw new Exception("Unable to quantize to pixel format");
@@ -127,7 +127,7 @@ public sealed class IndexedBitmapConverter : IBitmapConverter
                         }
 
                         // hands the processed pixel to the pixel writer, if one was given
-                        if (methods != null) methods.WritePixels(quantizedPixels, x, y, bitsPerPixel, sourceData.Stride, width, height, palette.Entries[index]);
+                        if (pixelWriter != null) pixelWriter.WritePixels(quantizedPixels, x, y, bitsPerPixel, sourceData.Stride, width, height, palette.Entries[index]);
                     }
                 }
 			}
