@@ -76,32 +76,32 @@ public sealed class IndexedBitmapConverter : IBitmapConverter
 		{
 			unsafe
 			{
-                uint* firstPixel = (uint*)sourceData.Scan0.ToPointer();
-				byte* quantizedPixels;
+                byte* sourcePixels = (byte*)sourceData.Scan0.ToPointer();
+				byte* sourceRow;
 				byte* indexedPixels = (byte*)quantizedData.Scan0.ToPointer();
 				byte* indexedPixel;
 				int width = source.Width;
 				int height = source.Height;
 				byte bitsPerPixel = (byte)Image.GetPixelFormatSize(source.PixelFormat);
 				byte r = 0, g = 0, b = 0;
-				uint pixelLong = 0;
+				uint colorKey = 0;
 				quantizedBitmap.Palette = palette;
 
                 for (int y = 0; y < height; y++)
 				{
                     // Rows are reached through Stride because each row may be padded past its
                     // pixel data.
-                    quantizedPixels = (byte*)firstPixel + y * sourceData.Stride;
+                    sourceRow = sourcePixels + y * sourceData.Stride;
                     indexedPixel = indexedPixels + y * quantizedData.Stride;
 
                     for (int x = 0; x < width; x++)
                     {
-                        GetPixelFromBitmapBuffer(quantizedPixels, bitsPerPixel, x, ref r, ref g, ref b, ref pixelLong);
+                        GetPixelFromBitmapBuffer(sourceRow, bitsPerPixel, x, ref r, ref g, ref b, ref colorKey);
                         byte index = 0;
-                        if (!cache.TryGetValue(pixelLong, out index))
+                        if (!cache.TryGetValue(colorKey, out index))
 						{
 							index = (byte)GetClosestPaletteColor(r, g, b, palette.Entries);
-							cache.Add(pixelLong, index);
+							cache.Add(colorKey, index);
 						}
 						
                         switch (indexedPixelFormat)
@@ -127,7 +127,7 @@ public sealed class IndexedBitmapConverter : IBitmapConverter
                         }
 
                         // hands the processed pixel to the pixel writer, if one was given
-                        if (pixelWriter != null) pixelWriter.WritePixels(quantizedPixels, x, y, bitsPerPixel, sourceData.Stride, width, height, palette.Entries[index]);
+                        if (pixelWriter != null) pixelWriter.WritePixels(sourceRow, x, y, bitsPerPixel, sourceData.Stride, width, height, palette.Entries[index]);
                     }
                 }
 			}
@@ -165,11 +165,11 @@ public sealed class IndexedBitmapConverter : IBitmapConverter
 		return index;
 	}
 	
-	private unsafe void GetPixelFromBitmapBuffer(byte* firstPixel, byte bitsPerPixel, int x, ref byte r, ref byte g, ref byte b, ref uint pixelLong)
+	private unsafe void GetPixelFromBitmapBuffer(byte* firstPixel, byte bitsPerPixel, int x, ref byte r, ref byte g, ref byte b, ref uint colorKey)
 	{
 		byte* pixel;
 		
-		// For other sizes, r, g, b and pixelLong keep the previous pixel's values.
+		// For other sizes, r, g, b and colorKey keep the previous pixel's values.
 		switch (bitsPerPixel)
 		{
 			case 16:
@@ -179,14 +179,14 @@ public sealed class IndexedBitmapConverter : IBitmapConverter
 				r = (byte)((*(ushort*)pixel & 0x7C00) >> 7);
 				g = (byte)((*(ushort*)pixel & 0x03E0) >> 2);
 				b = (byte)((*(ushort*)pixel & 0x001F) << 3);
-				pixelLong = *(ushort*)pixel;
+				colorKey = *(ushort*)pixel;
 				break;
 			case 24:
 				pixel = firstPixel + (x * 3);
 				r = *(pixel + 2);
 				g = *(pixel + 1);
 				b = *(pixel + 0);
-				pixelLong = ((uint)r << 16) | ((uint)g << 8) | b;
+				colorKey = ((uint)r << 16) | ((uint)g << 8) | b;
 				break;
             case 32:
 				pixel = firstPixel + (x * 4);
@@ -195,7 +195,7 @@ public sealed class IndexedBitmapConverter : IBitmapConverter
 				b = *(pixel + 0);
 				// The key holds all four bytes, so colors that differ only in alpha get separate
 				// cache entries.
-				pixelLong = *(uint*)pixel;
+				colorKey = *(uint*)pixel;
                 break;
         }
 	}
