@@ -112,7 +112,7 @@ public sealed class IndexedBitmapConverter : IBitmapConverter
                                 byte mask = (byte)(0x80 >> (x & 0x7));
 
                                 if (index == 1) *indexedPixel |= mask;
-                                else *indexedPixel &= (byte)(mask ^ 0xff); // mask ^ 0xff = ~mask
+                                else *indexedPixel &= (byte)~mask;
 								// Moves to the next byte only after the eighth pixel of this byte.
 								indexedPixel += ((x & 0x7) == 0x7 ? 1 : 0);
                                 break;
